@@ -49,10 +49,8 @@ namespace TunnelBrokerUpdate
             try
             {
                 XmlSerializer x = new XmlSerializer(typeof(Prefs));
-                StreamReader reader = new StreamReader(fname);
-                Prefs p = (Prefs)x.Deserialize(reader);
-                reader.Close();
-                return p;
+                using (StreamReader reader = new StreamReader(fname))
+                    return (Prefs)x.Deserialize(reader);
             }
             catch (System.IO.FileNotFoundException)
             {
