@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Net.Security;
+using System.Configuration;
 
 namespace TunnelBrokerUpdate
 {
@@ -35,6 +36,8 @@ namespace TunnelBrokerUpdate
             // server certificate validation callback
             System.Net.ServicePointManager.ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(ValidateCertificate);
 
+            Utilities.url_checkversion = ConfigurationManager.AppSettings["url_checkversion"] ?? Utilities.url_checkversion;
+            Utilities.url_update = ConfigurationManager.AppSettings["url_update"] ?? Utilities.url_update;
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new Form1());

@@ -24,6 +24,7 @@ namespace TunnelBrokerUpdate
 
         public static string url_checkversion = "http://www.welrarex.org/apps/TunnelBrokerUpdate/currentver.php?v=" + About.Version;
         public static string url_downloadurl = "http://www.welrarex.org/apps/TunnelBrokerUpdate/download.php?up=1";
+        public static string url_update = "https://ipv4.tunnelbroker.net/nic/update";
 
         /// <summary>
         /// Checks for updates.
