@@ -73,9 +73,8 @@ namespace TunnelBrokerUpdate
             try
             {
                 XmlSerializer x = new XmlSerializer(typeof(Prefs));
-                StreamWriter writer = new StreamWriter(fname);
-                x.Serialize(writer, p);
-                writer.Close();
+                using (StreamWriter writer = new StreamWriter(fname))
+                    x.Serialize(writer, p);
             }
             catch (Exception)
             {
