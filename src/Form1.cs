@@ -100,9 +100,10 @@ namespace TunnelBrokerUpdate
                 return null;
             }
             Match m = Regex.Match(reply, @"\b\d{1,3}(\.\d{1,3}){3}\b");
-            if (!m.Success)
-                status.Text = "No address in the IP check's reply";
-            return m.Success ? m.Value : null;
+            if (m.Success)
+                return m.Value;
+            status.Text = "No address in the IP check's reply";
+            return null;
         }
 
         /// <summary>Sends the address to the broker; keeps it if taken</summary>
